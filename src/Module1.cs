@@ -36,10 +36,10 @@ internal unsafe partial class Module1
     internal static uint __exit_list_size_app_domain;
 
     [FixedAddressValueType]
-    internal static delegate*<void>* __onexitbegin_app_domain = null;
+    internal static void** __onexitbegin_app_domain = null;
 
     [FixedAddressValueType]
-    internal static delegate*<void>* __onexitend_app_domain = null;
+    internal static void** __onexitend_app_domain = null;
 
     [FixedAddressValueType]
     internal static void* managedHandle;
@@ -51,52 +51,52 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern uint _WinMainCRTStartup();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.cu* StringConstruct(std.cu* arg0, sbyte* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.cu* StringConstruct(std.cu* arg0, std.cu* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void StringDestroy(std.cu* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern sbyte* StringCStr(std.cu* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern NativeBlockB* CopyNativeBlockB(NativeBlockB* arg0, NativeBlockB* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* @new(uint arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetTempPathA(uint arg0, sbyte* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegCloseKey(HKEY__* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int CloseHandle(void* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int AdjustTokenPrivileges(void* arg0, int arg1, _TOKEN_PRIVILEGES* arg2, uint arg3, _TOKEN_PRIVILEGES* arg4, uint* arg5);
@@ -113,17 +113,17 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern int QSR_CreateDirectory(sbyte* arg0, int arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int FindNextFileA(void* arg0, _WIN32_FIND_DATAA* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int WSAStartup(ushort arg0, WSAData* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int EnumProcessModules(void* arg0, HINSTANCE__** arg1, uint arg2, uint* arg3);
@@ -140,7 +140,7 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern void* QSR_ListGetItem(s_QS_ListNode* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int FindClose(void* arg0);
@@ -149,47 +149,47 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern uint QSR_ListNumberOfItems(s_QS_List* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int ExitWindowsEx(uint arg0, uint arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void delete(void* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SendMessageA(HWND__* arg0, uint arg1, uint arg2, int arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetLastError();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* FindFirstFileA(sbyte* arg0, _WIN32_FIND_DATAA* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetModuleBaseNameA(void* arg0, HINSTANCE__* arg1, sbyte* arg2, uint arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int strcpy_s(sbyte* arg0, uint arg1, sbyte* arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegOpenKeyExA(HKEY__* arg0, sbyte* arg1, uint arg2, uint arg3, HKEY__** arg4);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void DeleteArray(void* arg0);
@@ -198,67 +198,67 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern int QSR_ClearDirectory(sbyte* arg0, int arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int LookupPrivilegeValueA(sbyte* arg0, sbyte* arg1, _LUID* arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int TerminateProcess(void* arg0, uint arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int CreateProcessA(sbyte* arg0, sbyte* arg1, _SECURITY_ATTRIBUTES* arg2, _SECURITY_ATTRIBUTES* arg3, int arg4, uint arg5, void* arg6, sbyte* arg7, _STARTUPINFOA* arg8, _PROCESS_INFORMATION* arg9);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int WSACleanup();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SHGetSpecialFolderPathA(HWND__* arg0, sbyte* arg1, int arg2, int arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* CreateEventA(_SECURITY_ATTRIBUTES* arg0, int arg1, int arg2, sbyte* arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetPrivateProfileIntA(sbyte* arg0, sbyte* arg1, int arg2, sbyte* arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* OpenProcess(uint arg0, int arg1, uint arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegQueryValueExA(HKEY__* arg0, sbyte* arg1, uint* arg2, uint* arg3, byte* arg4, uint* arg5);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int EndDialog(HWND__* arg0, int arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SetWindowPos(HWND__* arg0, HWND__* arg1, int arg2, int arg3, int arg4, int arg5, uint arg6);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern sbyte* NativeStrChr(sbyte* arg0, int arg1);
@@ -273,22 +273,22 @@ internal unsafe partial class Module1
         return SendMessageA(hWnd, Msg, wParam, lParam);
     }
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetTickCount();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int EnumProcesses(uint* arg0, uint arg1, uint* arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SetEvent(void* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint WaitForSingleObject(void* arg0, uint arg1);
@@ -297,7 +297,7 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern int QSR_RemoveDirectory(sbyte* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* GetCurrentProcess();
@@ -323,22 +323,22 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern s_QS_ListNode* QSR_ListEnd(s_QS_List* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.exception* CopyException(std.exception* arg0, std.exception* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void DestroyException(std.exception* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SetDlgItemTextA(HWND__* arg0, int arg1, sbyte* arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int OpenProcessToken(void* arg0, uint arg1, void** arg2);
@@ -351,122 +351,122 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern e_QSR_RESULT QSR_InsertItemSorted(s_QS_List* arg0, void* arg1, void* arg2, sbyte* arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int ioctlsocket(uint arg0, int arg1, uint* arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint ntohl(uint arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint htonl(uint arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int WSAGetLastError();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern ushort htons(ushort arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int Beep(uint arg0, uint arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int sendto(uint arg0, sbyte* arg1, int arg2, int arg3, sockaddr* arg4, int arg5);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int recv(uint arg0, sbyte* arg1, int arg2, int arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int bind(uint arg0, sockaddr* arg1, int arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint socket(int arg0, int arg1, int arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int* _errno();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int closesocket(uint arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void DestroyOutFile(std.ea* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.cu* StringAssign(std.cu* arg0, sbyte* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.ds* WriteStream(std.ds* arg0, sbyte* arg1, int arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.ds* FlushStream(std.ds* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.ds* SeekStream(std.ds* arg0, int arg1, int arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.ek* TellStream(std.ds* arg0, std.ek* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.ea* ConstructOutFile(std.ea* arg0, int arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void OpenOutFile(std.ea* arg0, sbyte* arg1, int arg2, int arg3);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void CloseOutFile(std.ea* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void OutputDebugStringA(sbyte* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void GetLocalTime(_SYSTEMTIME* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _splitpath(sbyte* arg0, sbyte* arg1, sbyte* arg2, sbyte* arg3, sbyte* arg4);
@@ -475,12 +475,12 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern int DebugInitializeOnce(sbyte* arg0, sbyte* arg1, sbyte* arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetModuleFileNameA(HINSTANCE__* arg0, sbyte* arg1, uint arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int WritePrivateProfileStringA(sbyte* arg0, sbyte* arg1, sbyte* arg2, sbyte* arg3);
@@ -489,7 +489,7 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern int DebugTerminateOnce();
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SetCurrentDirectoryA(sbyte* arg0);
@@ -498,32 +498,32 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern int QSR_DoesDirectoryExist(sbyte* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _makepath(sbyte* arg0, sbyte* arg1, sbyte* arg2, sbyte* arg3, sbyte* arg4);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern sbyte* _itoa(int arg0, sbyte* arg1, int arg2);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SetServiceStatus(SERVICE_STATUS_HANDLE__* arg0, _SERVICE_STATUS* arg1);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int StartServiceCtrlDispatcherA(_SERVICE_TABLE_ENTRYA* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.cu* StringConstruct(std.cu* arg0);
 
-    [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.cu* StringAssign(std.cu* arg0, std.cu* arg1);
@@ -2896,7 +2896,7 @@ internal unsafe partial class Module1
         if (PrepareManagedValue())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            aoz = (delegate*<void>*)_encode_pointer(block.ToPointer());
+            aoz = (void**)_encode_pointer(block.ToPointer());
             apa = aoz;
             aoy = 32u;
             result = 1;
@@ -2910,7 +2910,7 @@ internal unsafe partial class Module1
         if (PrepareManagedValue())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(block.ToPointer());
+            __onexitbegin_app_domain = (void**)_encode_pointer(block.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32u;
         }
@@ -2934,7 +2934,7 @@ internal unsafe partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern bool StringIsEmpty(std.cu* A_0);
 
@@ -2944,46 +2944,46 @@ internal unsafe partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern uint inet_addr(sbyte* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern void* OpenEventA(uint A_0, int A_1, sbyte* A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern uint GetPrivateProfileStringA(sbyte* A_0, sbyte* A_1, sbyte* A_2, sbyte* A_3, uint A_4, sbyte* A_5);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern uint GetTimeZoneInformation(_TIME_ZONE_INFORMATION* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern int setsockopt(uint A_0, int A_1, int A_2, sbyte* A_3, int A_4);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int RegEnumKeyExA(HKEY__* A_0, uint A_1, sbyte* A_2, uint* A_3, uint* A_4, sbyte* A_5, uint* A_6, _FILETIME* A_7);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern int atoi(sbyte* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern sbyte* strerror(int A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetAdaptersInfo(_IP_ADAPTER_INFO* A_0, uint* A_1);
 
@@ -2991,186 +2991,186 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void* NewArray(uint A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int GetComputerNameA(sbyte* A_0, uint* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint StringLength(sbyte* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern bool CompareTimeValues(int* A_0, int* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern bool IsStreamGood(std.ios_base* A_0);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int GetStreamState(std.ios_base* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int GetStreamFlags(std.ios_base* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     public static extern int SetStreamFlags(std.ios_base* A_0, int A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void DestroyInFile(std.dy* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ClearStreamState(std.dq* A_0, int A_1, [MarshalAs(UnmanagedType.U1)] bool A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void SetStreamState(std.dq* A_0, int A_1, [MarshalAs(UnmanagedType.U1)] bool A_2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern std.df* GetStreamBuffer(std.dq* A_0);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern std.db* ReadStream(std.db* A_0, sbyte* A_1, int A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.db* SeekInStream(std.db* A_0, int A_1, int A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     public static extern std.ek* TellInStream(std.db* A_0, std.ek* A_1);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     public static extern std.dy* ConstructInFile(std.dy* A_0, int A_1);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern std.dy* ConstructInFile(std.dy* A_0, sbyte* A_1, int A_2, int A_3, int A_4);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern bool IsInFileOpen(std.dy* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void OpenInFile(std.dy* A_0, sbyte* A_1, int A_2, int A_3);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void CloseInFile(std.dy* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern bool IsOutFileOpen(std.ea* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int PutStreamChar(std.df* A_0, sbyte A_1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     public static extern int PutStreamChars(std.df* A_0, sbyte* A_1, int A_2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void LockStreamBuffer(std.df* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     public static extern void UnlockStreamBuffer(std.df* A_0);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern std.ds* GetTiedStream(std.dq* A_0);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void FinishOutput(std.ds* A_0);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern sbyte GetFillChar(std.dq* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __CxxQueryExceptionSize();
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __CxxDetectRethrow(void* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern uint GetTempFileNameA(sbyte* A_0, sbyte* A_1, uint A_2, sbyte* A_3);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void __CxxUnregisterExceptionObject(void* A_0, int A_1);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int __CxxExceptionFilter(void* A_0, void* A_1, int A_2, void* A_3);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern sbyte* strncpy(sbyte* A_0, sbyte* A_1, uint A_2);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int @remove(sbyte* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __CxxRegisterExceptionObject(void* A_0, void* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -3178,22 +3178,22 @@ internal unsafe partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     public static extern sbyte* GetStringData(std.cu* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void GetSystemTime(_SYSTEMTIME* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern int GetVersionExA(_OSVERSIONINFOA* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern sbyte* strtok(sbyte* A_0, sbyte* A_1);
 
     [SuppressUnmanagedCodeSecurity]
@@ -3201,142 +3201,142 @@ internal unsafe partial class Module1
     public static extern int CompareQS_Times(s_QS_Time* A_0, s_QS_Time* A_1);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* malloc(uint A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int send(uint A_0, sbyte* A_1, int A_2, int A_3);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern void free(void* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int SystemTimeToFileTime(_SYSTEMTIME* A_0, _FILETIME* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int listen(uint A_0, int A_1);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _strnicmp(sbyte* A_0, sbyte* A_1, uint A_2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint accept(uint A_0, sockaddr* A_1, int* A_2);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern int RegFlushKey(HKEY__* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegCreateKeyExA(HKEY__* A_0, sbyte* A_1, uint A_2, sbyte* A_3, uint A_4, uint A_5, _SECURITY_ATTRIBUTES* A_6, HKEY__** A_7, uint* A_8);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegSetValueExA(HKEY__* A_0, sbyte* A_1, uint A_2, uint A_3, byte* A_4, uint A_5);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern HWND__* FindWindowA(sbyte* A_0, sbyte* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int fclose(_iobuf* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern uint fwrite(void* A_0, uint A_1, uint A_2, _iobuf* A_3);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int ferror(_iobuf* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _fileno(_iobuf* A_0);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _findfirst32(sbyte* A_0, _finddata32_t* A_1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern uint fread(void* A_0, uint A_1, uint A_2, _iobuf* A_3);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern int _mkdir(sbyte* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern _iobuf* fopen(sbyte* A_0, sbyte* A_1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern int _findnext32(int A_0, _finddata32_t* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int _findclose(int A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern int GetFileAttributesExA(sbyte* A_0, _GET_FILEEX_INFO_LEVELS A_1, void* A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _endthread();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int feof(_iobuf* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern int _filelength(int A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void exit(int A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern _iobuf* __iob_func();
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern tm* _gmtime32(int* A_0);
 
@@ -3345,46 +3345,46 @@ internal unsafe partial class Module1
     public static extern QSR_FileHandle__* QSR_OpenFile(sbyte* A_0, int A_1, int A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int DuplicateHandle(void* A_0, void* A_1, void* A_2, void** A_3, uint A_4, int A_5, uint A_6);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetCurrentDirectoryA(uint A_0, sbyte* A_1);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetFileType(void* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int CreateDirectoryA(sbyte* A_0, _SECURITY_ATTRIBUTES* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int ReadFile(void* A_0, void* A_1, uint A_2, uint* A_3, _OVERLAPPED* A_4);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int WriteFile(void* A_0, void* A_1, uint A_2, uint* A_3, _OVERLAPPED* A_4);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int SetFileTime(void* A_0, _FILETIME* A_1, _FILETIME* A_2, _FILETIME* A_3);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern byte* _mbsstr(byte* A_0, byte* A_1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* calloc(uint A_0, uint A_1);
@@ -3395,15 +3395,15 @@ internal unsafe partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     public static extern uint SetFilePointer(void* A_0, int A_1, int* A_2, uint A_3);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern byte* _mbsnbcpy(byte* A_0, byte* A_1, uint A_2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int DosDateTimeToFileTime(ushort A_0, ushort A_1, _FILETIME* A_2);
@@ -3412,7 +3412,7 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void _amsg_exit(int A_0);
@@ -3421,77 +3421,82 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void ThrowModuleLoadException(string text, Exception innerException);
-
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    public static extern void ThrowModuleLoadException(string text);
+    public static void ThrowModuleLoadException(string text, Exception innerException)
+    {
+        throw new g.ModuleLoadException(text, innerException);
+    }
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    public static void ThrowModuleLoadException(string text)
+    {
+        throw new g.ModuleLoadException(text, null);
+    }
+
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void ThrowModuleLoadFailure();
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    public static extern void ThrowNestedModuleLoadException(Exception hostException, Exception useException);
+    public static void ThrowNestedModuleLoadException(Exception hostException, Exception useException)
+    {
+        throw new g.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to load.\n", hostException, useException);
+    }
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void RegisterModuleUninitializer(EventHandler Entry);
+    public static void RegisterModuleUninitializer(EventHandler Entry)
+    {
+        AppDomain.CurrentDomain.DomainUnload += Entry;
+        AppDomain.CurrentDomain.ProcessExit += Entry;
+    }
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void _cexit();
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void terminate();
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern std.locale.facet* ReleaseFacet(std.locale.facet* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern void EnterLockit(int A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void LeaveLockit(int A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void abort();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* _encode_pointer(void* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern void* _decode_pointer(void* A_0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* _encoded_null();

@@ -638,12 +638,13 @@ static void *service_main(void *arg)
     return NULL;
 }
 
-/* hands one control code to the handler once one is registered; 0 when the service has stopped */
+/* hands one control code to the handler once the service has started; none while it stops, as Windows */
 static int service_control(DWORD code)
 {
     pthread_mutex_lock(&service_lock);
-    while (!service_handler && service_state != 1) pthread_cond_wait(&service_changed, &service_lock);
-    void (*handler)(DWORD) = service_state == 1 ? NULL : service_handler;
+    while ((!service_handler || service_state == 0 || service_state == 2) && service_state != 1)
+        pthread_cond_wait(&service_changed, &service_lock);
+    void (*handler)(DWORD) = service_state == 1 || service_state == 3 ? NULL : service_handler;
     pthread_mutex_unlock(&service_lock);
     if (handler) handler(code);
     return handler != NULL;

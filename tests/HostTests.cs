@@ -106,9 +106,12 @@ public unsafe class HostTests
         fixed (byte* s = sent, r = got)
         {
             byte* from = s, to = r;
-            var sender = System.Threading.Tasks.Task.Run(() => Module1.SendAll((uint)client.Handle, (sbyte*)from, sent.Length));
+            bool sentAll = false;
+            var sender = new System.Threading.Thread(() => sentAll = Module1.SendAll((uint)client.Handle, (sbyte*)from, sent.Length));
+            sender.Start();
             Assert.True(Module1.ReceiveAll((uint)server.Handle, (sbyte*)to, got.Length));
-            Assert.True(sender.Result);
+            sender.Join();
+            Assert.True(sentAll);
             Assert.Equal(sent, got);
             client.Close();
             Assert.False(Module1.ReceiveAll((uint)server.Handle, (sbyte*)to, 1));

@@ -27,6 +27,18 @@ public unsafe class UnzipTests
         }
     }
 
+    // the fields that the local and the central header share, from the method to the name's length
+    static void Common(BinaryWriter w, ushort method, byte[] content, int packedLength, int nameLength)
+    {
+        w.Write(method);
+        w.Write(dosTime);
+        w.Write(dosDate);
+        w.Write(Crc(content));
+        w.Write(packedLength);
+        w.Write(content.Length);
+        w.Write((ushort)nameLength);
+    }
+
     static byte[] Zip()
     {
         var file = new MemoryStream();
@@ -51,13 +63,7 @@ public unsafe class UnzipTests
             w.Write(0x04034b50u);
             w.Write((ushort)20);
             w.Write((ushort)0);
-            w.Write(method);
-            w.Write(dosTime);
-            w.Write(dosDate);
-            w.Write(Crc(contents[i]));
-            w.Write(packed.Length);
-            w.Write(contents[i].Length);
-            w.Write((ushort)name.Length);
+            Common(w, method, contents[i], packed.Length, name.Length);
             w.Write((ushort)0);
             w.Write(name);
             w.Write(packed);
@@ -65,13 +71,7 @@ public unsafe class UnzipTests
             c.Write((ushort)20);
             c.Write((ushort)20);
             c.Write((ushort)0);
-            c.Write(method);
-            c.Write(dosTime);
-            c.Write(dosDate);
-            c.Write(Crc(contents[i]));
-            c.Write(packed.Length);
-            c.Write(contents[i].Length);
-            c.Write((ushort)name.Length);
+            Common(c, method, contents[i], packed.Length, name.Length);
             c.Write(new byte[8]);
             c.Write(i == 2 ? 0x10u : 0x20u);
             c.Write(offset);

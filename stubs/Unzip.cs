@@ -1,6 +1,6 @@
 // Stand-in for the zip reader's members that the module calls and does not hold (the TUnzip methods, the
 // LUFILE reading and the unz* functions under them), written from their callers and the zip format.
-// Result codes: 0 ok, 0x200 no file, 0x400 write, 0x500 not found, 0x600 more (a short buffer),
+// Result codes: 0 ok, 0x100 handle not duplicated, 0x200 no file, 0x400 write, 0x500 not found, 0x600 more (a short buffer),
 // 0x700 corrupt, 0x800 read, 0x10000 arguments.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;

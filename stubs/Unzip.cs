@@ -545,7 +545,7 @@ internal unsafe partial class Module1
                 *(int*)&t[4] = -1;
                 if (unzCloseCurrentFile(uf) != 0 || res < 0)
                 {
-                    return 0x700u;
+                    return res == -1 ? 0x800u : 0x700u;
                 }
             }
             return reached_eof || res == 0 ? 0u : 0x600u;
@@ -617,6 +617,6 @@ internal unsafe partial class Module1
         {
             CloseHandle(h);
         }
-        return corrupt ? 0x700u : haderr ? 0x400u : 0u;
+        return got == -1 ? 0x800u : corrupt ? 0x700u : haderr ? 0x400u : 0u;
     }
 }

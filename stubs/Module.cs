@@ -81,6 +81,7 @@ internal unsafe partial class Module1
         }
     }
 
+    // This module has a per-process part (its atexit list aoz..apa) and a native part (the host library).
     internal static bool azs()
     {
         return true;

@@ -1,5 +1,4 @@
 // The agent run as a Windows service: its construction, its service (CNTService) and the program's start.
-using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;

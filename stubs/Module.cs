@@ -2,7 +2,6 @@
 // its initialization and uninitialization, the atexit lists, the facet list and the lock object.
 using System;
 using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace System.Runtime.CompilerServices
 {

@@ -639,7 +639,7 @@ static void *service_main(void *arg)
 }
 
 /* hands one control code to the handler once the service has started; none while it stops, as Windows */
-static int service_control(DWORD code)
+static void service_control(DWORD code)
 {
     pthread_mutex_lock(&service_lock);
     while ((!service_handler || service_state == 0 || service_state == 2) && service_state != 1)
@@ -647,7 +647,6 @@ static int service_control(DWORD code)
     void (*handler)(DWORD) = service_state == 1 || service_state == 3 ? NULL : service_handler;
     pthread_mutex_unlock(&service_lock);
     if (handler) handler(code);
-    return handler != NULL;
 }
 
 int StartServiceCtrlDispatcherA(service_entry *table)

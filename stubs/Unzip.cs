@@ -61,7 +61,7 @@ internal unsafe partial class Module1
         }
         if (*(int*)&f[24] + toread > (uint)*(int*)&f[20])
         {
-            toread = (uint)(*(int*)&f[20] - *(int*)&f[24]);
+            toread = *(int*)&f[24] < *(int*)&f[20] ? (uint)(*(int*)&f[20] - *(int*)&f[24]) : 0u;
         }
         byte* from = (byte*)*(int*)&f[16] + *(int*)&f[24];
         for (uint i = 0u; i < toread; i++)
@@ -231,6 +231,7 @@ internal unsafe partial class Module1
         }
         *(int*)&s[16] = num_fileSaved;
         *(int*)&s[20] = pos_in_central_dirSaved;
+        unzlocal_GetCurrentFileInfoInternal(file, (unz_file_info_s*)&s[40], (unz_file_info_internal_s*)&s[120], null, 0u, null, 0u, null, 0u);
         return err;
     }
 

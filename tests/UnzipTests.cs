@@ -119,11 +119,14 @@ public unsafe class UnzipTests
         HZIP__* hz = Open(Zip());
         byte* ze = stackalloc byte[300];
         int index;
+        Assert.Equal(0x500u, Module1.FindZipItemA(hz, HostTests.Ansi("FOLDER/Inner.txt"), false, &index, (ZIPENTRY*)ze));
+        Assert.Equal(-1, index);
+        byte* buf = (byte*)Module1.malloc(100u);
+        Assert.Equal(0u, Module1.UnzipItem(hz, 0, buf, 100u, 3u));
+        Assert.Equal(contents[0], HostTests.Bytes(buf, contents[0].Length));
         Assert.Equal(0u, Module1.FindZipItemA(hz, HostTests.Ansi("FOLDER/Inner.txt"), true, &index, (ZIPENTRY*)ze));
         Assert.Equal(3, index);
         Assert.Equal("folder/inner.txt", HostTests.Text((sbyte*)ze + 4));
-        Assert.Equal(0x500u, Module1.FindZipItemA(hz, HostTests.Ansi("FOLDER/Inner.txt"), false, &index, (ZIPENTRY*)ze));
-        Assert.Equal(-1, index);
     }
 
     [Fact]
@@ -166,7 +169,7 @@ public unsafe class UnzipTests
     }
 
     [Fact]
-    public void SpoiledCrcIsRefused()
+    public void SpoiledItemsAreRefused()
     {
         byte[] zip = Zip();
         zip[30 + names[0].Length] ^= 0x20;
@@ -174,6 +177,10 @@ public unsafe class UnzipTests
         byte* buf = (byte*)Module1.malloc(100u);
         Assert.Equal(0x700u, Module1.UnzipItem(hz, 0, buf, 100u, 3u));
         Assert.Equal(0u, Module1.UnzipItem(hz, 3, buf, 100u, 3u));
+        // the first item's local header placed past the end of the zip
+        zip = Zip();
+        BitConverter.GetBytes(0x7FFF0000).CopyTo(zip, BitConverter.ToInt32(zip, zip.Length - 6) + 42);
+        Assert.Equal(0x700u, Module1.GetZipItemA(Open(zip), 0, (ZIPENTRY*)buf));
     }
 
     [Fact]

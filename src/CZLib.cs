@@ -114,7 +114,7 @@ internal unsafe partial class Module1
         }
     }
 
-    // the folder made below the output path, then each of its files and folders; false when dir can't be read
+    // the folder made below the output path, then each of its files and folders until one fails; false when dir can't be read
     internal static bool WalkFolder(CZLibArchive* b, sbyte* dir, bool extract, bool* first)
     {
         byte* z = (byte*)b;
@@ -154,7 +154,7 @@ internal unsafe partial class Module1
             *first = false;
             CodeFile(b, path, extract);
         }
-        while (_findnext32(h, (_finddata32_t*)found) == 0);
+        while (*(int*)&z[76] == 0 && _findnext32(h, (_finddata32_t*)found) == 0);
         _findclose(h);
         return true;
     }

@@ -74,10 +74,22 @@ public unsafe class CZLibTests
     }
 
     [Fact]
-    public void MissingInputFolderIsAnError()
+    public void ErrorsEndTheRun()
     {
         string root = NewFolder();
         Assert.Equal(-1, Run(NewArchive(), Path.Combine(root, "missing"), Path.Combine(root, "out"), false));
         Assert.False(Directory.Exists(root));
+        // two files that are no zlib streams: the first one ends the run, the other's earlier output stays
+        string[] names = { "a.bin", "b.bin" };
+        Directory.CreateDirectory(Path.Combine(root, "in"));
+        Directory.CreateDirectory(Path.Combine(root, "out"));
+        foreach (string name in names)
+        {
+            File.WriteAllText(Path.Combine(root, "in", name), "no zlib stream");
+            File.WriteAllText(Path.Combine(root, "out", name), "kept");
+        }
+        Assert.Equal(-3, Run(NewArchive(), Path.Combine(root, "in"), Path.Combine(root, "out"), true));
+        Assert.Single(names, name => File.ReadAllText(Path.Combine(root, "out", name)) == "kept");
+        Directory.Delete(root, true);
     }
 }

@@ -69,6 +69,9 @@ public unsafe class HostTests
         *(int*)&file[20] = 3003;
         Module1.CheckUpgradeFileConsistency((IF2UpgHdr*)file, 180u, (CUpgradeFileManager.ConsistencyDetails*)details);
         Assert.Equal(new byte[] { 0, 1, 1, 0, 0, 1 }, Bytes(details, 6));
+        *(int*)&file[156] = 0x7FFFFF00;
+        Module1.CheckUpgradeFileConsistency((IF2UpgHdr*)file, 180u, (CUpgradeFileManager.ConsistencyDetails*)details);
+        Assert.Equal(new byte[] { 0, 0 }, new[] { details[2], details[3] });
     }
 
     [Fact]

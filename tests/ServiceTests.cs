@@ -47,9 +47,9 @@ public unsafe class ServiceTests
         var setup = (CSetupServer*)*(int*)&((byte*)agent)[32];
         Module1.SetVersion((CVersion*)&((byte*)agent)[16], 4u, 2u);
         CVersion client;
-        Module1.SetVersion(&client, 1u, 7u);
+        Module1.SetFromPacked(&client, 0x01070500u);
         Module1.SetSetupVersion(setup, &client);
-        Assert.Equal(new[] { 0x04020000u, 0x04020000u, 0x01070000u, 0x01070000u, 0u },
+        Assert.Equal(new[] { 0x04020000u, 0x04020000u, 0x01070500u, 0x01070500u, 0u },
             new[] { Module1.GetAppVersion(setup, 1000u), Module1.GetAppVersion(setup, 3000u), Module1.GetAppVersion(setup, 1u),
                 Module1.GetAppVersion(setup, 3001u), Module1.GetAppVersion(setup, 2u) });
     }

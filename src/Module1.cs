@@ -1057,7 +1057,12 @@ internal unsafe partial class Module1
                 int num2 = send(s, ptr, num, 0);
                 if (num2 == -1)
                 {
-                    return false;
+                    if (WSAGetLastError() != 10035)
+                    {
+                        return false;
+                    }
+                    Sleep(10u);
+                    num2 = 0;
                 }
                 num -= num2;
                 ptr += num2;

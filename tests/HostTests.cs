@@ -103,15 +103,21 @@ public unsafe class HostTests
         var client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         client.Connect((IPEndPoint)listener.LocalEndpoint);
         Socket server = listener.AcceptSocket();
-        byte[] sent = new byte[200000];
+        client.Blocking = false;
+        byte[] sent = new byte[4000000];
         new Random(5).NextBytes(sent);
         byte[] got = new byte[sent.Length];
         fixed (byte* s = sent, r = got)
         {
             byte* from = s, to = r;
             bool sentAll = false;
-            var sender = new System.Threading.Thread(() => sentAll = Module1.SendAll((uint)client.Handle, (sbyte*)from, sent.Length));
+            var sender = new System.Threading.Thread(() =>
+            {
+                sentAll = Module1.SendAll((uint)client.Handle, (sbyte*)from, sent.Length);
+                client.Shutdown(SocketShutdown.Send);
+            });
             sender.Start();
+            System.Threading.Thread.Sleep(100);
             Assert.True(Module1.ReceiveAll((uint)server.Handle, (sbyte*)to, got.Length));
             sender.Join();
             Assert.True(sentAll);

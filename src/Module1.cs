@@ -921,7 +921,7 @@ internal unsafe partial class Module1
         byte* details = (byte*)pDetails;
         details[0] = (byte)((*(int*)&header[4] == 1409134112) ? 1 : 0);
         details[2] = (byte)((*(int*)&header[156] + 164 == (int)nFileSize) ? 1 : 0);
-        *(bool*)&details[3] = details[2] != 0 && (int)ComputeChecksum(header + 164, (uint)*(int*)&header[156]) == *(int*)&header[160];
+        *(bool*)&details[3] = (uint)*(int*)&header[156] <= nFileSize - 164u && (int)ComputeChecksum(header + 164, (uint)*(int*)&header[156]) == *(int*)&header[160];
         if ((uint)((*(int*)&header[16] & 0xFF) - 1) <= 2u)
         {
             details[1] = 1;

@@ -63,7 +63,7 @@ public unsafe class HostTests
         Module1.CheckUpgradeFileConsistency((IF2UpgHdr*)file, 180u, (CUpgradeFileManager.ConsistencyDetails*)details);
         Assert.Equal(new byte[] { 1, 1, 1, 1, 1, 1 }, Bytes(details, 6));
         Module1.CheckUpgradeFileConsistency((IF2UpgHdr*)file, 181u, (CUpgradeFileManager.ConsistencyDetails*)details);
-        Assert.Equal(0, details[2]);
+        Assert.Equal(new byte[] { 0, 1 }, new[] { details[2], details[3] });
         file[4]++;
         file[170]++;
         *(int*)&file[20] = 3003;

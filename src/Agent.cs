@@ -73,7 +73,7 @@ internal unsafe partial class Module1
     internal static void asz(CNTService* b, uint argc, sbyte** argv)
     {
         *(int*)&((byte*)b)[64] = (int)CreateEventA(null, 1, 0, null);
-        *(int*)&((byte*)b)[60] = (int)RegisterServiceCtrlHandlerA(StringCStr((std.cu*)b), Marshal.GetFunctionPointerForDelegate(serviceHandler).ToPointer());
+        *(int*)&((byte*)b)[60] = (int)RegisterServiceCtrlHandlerA(StringCStr((std.basic_string*)b), Marshal.GetFunctionPointerForDelegate(serviceHandler).ToPointer());
         *(int*)&((byte*)b)[32] = 16;
         *(int*)&((byte*)b)[40] = 5;
         SetServiceState(b, 2u);
@@ -117,11 +117,11 @@ internal unsafe partial class Module1
         {
             name[i] = (byte)nameof(CVNAgent)[i];
         }
-        StringConstruct((std.cu*)service, (sbyte*)name);
+        StringConstruct((std.basic_string*)service, (sbyte*)name);
         aaw = service;
         AttachService(agent, service);
         _SERVICE_TABLE_ENTRYA* table = stackalloc _SERVICE_TABLE_ENTRYA[2];
-        table[0].lpServiceName = StringCStr((std.cu*)service);
+        table[0].lpServiceName = StringCStr((std.basic_string*)service);
         table[0].lpServiceProc = Marshal.GetFunctionPointerForDelegate(serviceMain).ToPointer();
         table[1].lpServiceName = null;
         table[1].lpServiceProc = null;

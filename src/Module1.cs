@@ -15,22 +15,22 @@ internal unsafe partial class Module1
     internal static int appExitGate;
 
     [FixedAddressValueType]
-    internal static g.Progress.State startupProgress;
+    internal static CrtImplementationDetails.Progress.State startupProgress;
 
     [FixedAddressValueType]
     internal static bool cleanupDone;
 
     [FixedAddressValueType]
-    internal static g.Progress.State shutdownProgress;
+    internal static CrtImplementationDetails.Progress.State shutdownProgress;
 
     [FixedAddressValueType]
     internal static int exitCallbackEnabled;
 
     [FixedAddressValueType]
-    internal static g.Progress.State loadProgress;
+    internal static CrtImplementationDetails.Progress.State loadProgress;
 
     [FixedAddressValueType]
-    internal static g.Progress.State unloadProgress;
+    internal static CrtImplementationDetails.Progress.State unloadProgress;
 
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
@@ -54,22 +54,22 @@ internal unsafe partial class Module1
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.cu* StringConstruct(std.cu* arg0, sbyte* arg1);
+    public static extern std.basic_string* StringConstruct(std.basic_string* arg0, sbyte* arg1);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.cu* StringConstruct(std.cu* arg0, std.cu* arg1);
+    public static extern std.basic_string* StringConstruct(std.basic_string* arg0, std.basic_string* arg1);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void StringDestroy(std.cu* arg0);
+    public static extern void StringDestroy(std.basic_string* arg0);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern sbyte* StringCStr(std.cu* arg0);
+    public static extern sbyte* StringCStr(std.basic_string* arg0);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -414,47 +414,47 @@ internal unsafe partial class Module1
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void DestroyOutFile(std.ea* arg0);
+    public static extern void DestroyOutFile(std.basic_ofstream* arg0);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.cu* StringAssign(std.cu* arg0, sbyte* arg1);
+    public static extern std.basic_string* StringAssign(std.basic_string* arg0, sbyte* arg1);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.ds* WriteStream(std.ds* arg0, sbyte* arg1, int arg2);
+    public static extern std.basic_ostream* WriteStream(std.basic_ostream* arg0, sbyte* arg1, int arg2);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.ds* FlushStream(std.ds* arg0);
+    public static extern std.basic_ostream* FlushStream(std.basic_ostream* arg0);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.ds* SeekStream(std.ds* arg0, int arg1, int arg2);
+    public static extern std.basic_ostream* SeekStream(std.basic_ostream* arg0, int arg1, int arg2);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.ek* TellStream(std.ds* arg0, std.ek* arg1);
+    public static extern std.fpos* TellStream(std.basic_ostream* arg0, std.fpos* arg1);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.ea* ConstructOutFile(std.ea* arg0, int arg1);
+    public static extern std.basic_ofstream* ConstructOutFile(std.basic_ofstream* arg0, int arg1);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void OpenOutFile(std.ea* arg0, sbyte* arg1, int arg2, int arg3);
+    public static extern void OpenOutFile(std.basic_ofstream* arg0, sbyte* arg1, int arg2, int arg3);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void CloseOutFile(std.ea* arg0);
+    public static extern void CloseOutFile(std.basic_ofstream* arg0);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -521,12 +521,12 @@ internal unsafe partial class Module1
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.cu* StringConstruct(std.cu* arg0);
+    public static extern std.basic_string* StringConstruct(std.basic_string* arg0);
 
     [DllImport("win32", SetLastError=true, CallingConvention=CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.cu* StringAssign(std.cu* arg0, std.cu* arg1);
+    public static extern std.basic_string* StringAssign(std.basic_string* arg0, std.basic_string* arg1);
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsUpgradeRunning(CUpgradeServer* b)
@@ -557,12 +557,12 @@ internal unsafe partial class Module1
 
     internal static sbyte* LogicErrorWhat(std.logic_error* b)
     {
-        return StringCStr((std.cu*)&((byte*)b)[12]);
+        return StringCStr((std.basic_string*)&((byte*)b)[12]);
     }
 
     internal static sbyte* RuntimeErrorWhat(std.runtime_error* b)
     {
-        return StringCStr((std.cu*)&((byte*)b)[12]);
+        return StringCStr((std.basic_string*)&((byte*)b)[12]);
     }
 
     internal static CVersion* ResetVersion(CVersion* b)
@@ -636,7 +636,7 @@ internal unsafe partial class Module1
 
     internal static void DestroyLogger(CLogger* b)
     {
-        StringDestroy((std.cu*)b);
+        StringDestroy((std.basic_string*)b);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -670,14 +670,14 @@ internal unsafe partial class Module1
     {
         if (pItem != null)
         {
-            StringDestroy((std.cu*)pItem);
+            StringDestroy((std.basic_string*)pItem);
             delete(pItem);
         }
     }
 
     internal static void* DeleteNameAndVersion(NameAndVersion* b, uint c)
     {
-        StringDestroy((std.cu*)b);
+        StringDestroy((std.basic_string*)b);
         if ((c & 1) != 0)
         {
             delete(b);
@@ -687,7 +687,7 @@ internal unsafe partial class Module1
 
     internal static void DestroyNameAndVersionFields(NameAndVersion* b)
     {
-        StringDestroy((std.cu*)b);
+        StringDestroy((std.basic_string*)b);
     }
 
     internal static uint GetAgentVersion(CVNAgent* b)
@@ -731,7 +731,7 @@ internal unsafe partial class Module1
 
     internal static CLogger* ConstructLogger(CLogger* b, sbyte* szFuncName)
     {
-        StringConstruct((std.cu*)b, szFuncName);
+        StringConstruct((std.basic_string*)b, szFuncName);
         return b;
     }
 
@@ -766,7 +766,7 @@ internal unsafe partial class Module1
         return ys;
     }
 
-    internal static int GetStreamOffset(std.ek* b)
+    internal static int GetStreamOffset(std.fpos* b)
     {
         return (int)*(long*)&((byte*)b)[8] + *(int*)b;
     }
@@ -793,7 +793,7 @@ internal unsafe partial class Module1
 
     internal static void DestroyService(CNTService* b)
     {
-        StringDestroy((std.cu*)b);
+        StringDestroy((std.basic_string*)b);
     }
 
     internal static void SetServiceInterface(CNTService* b, CNTService.Interface* pInterface)
@@ -1023,7 +1023,7 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsSentryOk(std.ds.sentry* b)
+    internal static bool IsSentryOk(std.basic_ostream.sentry* b)
     {
         return ((byte*)b)[4] != 0;
     }
@@ -2533,32 +2533,32 @@ internal unsafe partial class Module1
 
     internal static void ResetLoadProgress()
     {
-        loadProgress = g.Progress.State.Uninitialized;
+        loadProgress = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetShutdownProgress()
     {
-        shutdownProgress = g.Progress.State.Uninitialized;
+        shutdownProgress = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetUnloadProgress()
     {
-        unloadProgress = g.Progress.State.Uninitialized;
+        unloadProgress = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetStartupProgress()
     {
-        startupProgress = g.Progress.State.Uninitialized;
+        startupProgress = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
-    internal static void ReportDefaultDomainFailure(g.LanguageSupport* u)
+    internal static void ReportDefaultDomainFailure(CrtImplementationDetails.LanguageSupport* u)
     {
         SetHandleTarget((ManagedHandle*)u, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         azw();
     }
 
     [DebuggerStepThrough]
-    internal static void RegisterUnloadHandler(g.LanguageSupport* u)
+    internal static void RegisterUnloadHandler(CrtImplementationDetails.LanguageSupport* u)
     {
         SetHandleTarget((ManagedHandle*)u, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(OnAppDomainUnload));
@@ -2600,7 +2600,7 @@ internal unsafe partial class Module1
 
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static void CleanupAfterFailure(g.LanguageSupport* u, Exception innerException)
+    internal static void CleanupAfterFailure(CrtImplementationDetails.LanguageSupport* u, Exception innerException)
     {
         try
         {
@@ -2623,7 +2623,7 @@ internal unsafe partial class Module1
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal static void ReportModuleLoadFailure(g.LanguageSupport* u)
+    internal static void ReportModuleLoadFailure(CrtImplementationDetails.LanguageSupport* u)
     {
         bool flag = false;
         RuntimeHelpers.PrepareConstrainedRegions();
@@ -2659,13 +2659,13 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static g.LanguageSupport* CreateNativeHandle(g.LanguageSupport* pt)
+    internal static CrtImplementationDetails.LanguageSupport* CreateNativeHandle(CrtImplementationDetails.LanguageSupport* pt)
     {
         AllocHandle((ManagedHandle*)pt);
         return pt;
     }
 
-    internal static void FreeNativeHandle(g.LanguageSupport* pt)
+    internal static void FreeNativeHandle(CrtImplementationDetails.LanguageSupport* pt)
     {
         FreeHandle((ManagedHandle*)pt);
     }
@@ -2926,7 +2926,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(g.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [DebuggerStepThrough]
@@ -2942,7 +2942,7 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern bool StringIsEmpty(std.cu* A_0);
+    public static extern bool StringIsEmpty(std.basic_string* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -3037,104 +3037,104 @@ internal unsafe partial class Module1
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void DestroyInFile(std.dy* A_0);
+    public static extern void DestroyInFile(std.basic_ifstream* A_0);
 
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ClearStreamState(std.dq* A_0, int A_1, [MarshalAs(UnmanagedType.U1)] bool A_2);
+    public static extern void ClearStreamState(std.basic_ios* A_0, int A_1, [MarshalAs(UnmanagedType.U1)] bool A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void SetStreamState(std.dq* A_0, int A_1, [MarshalAs(UnmanagedType.U1)] bool A_2);
+    public static extern void SetStreamState(std.basic_ios* A_0, int A_1, [MarshalAs(UnmanagedType.U1)] bool A_2);
 
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern std.df* GetStreamBuffer(std.dq* A_0);
+    public static extern std.basic_streambuf* GetStreamBuffer(std.basic_ios* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern std.db* ReadStream(std.db* A_0, sbyte* A_1, int A_2);
+    public static extern std.basic_istream* ReadStream(std.basic_istream* A_0, sbyte* A_1, int A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.db* SeekInStream(std.db* A_0, int A_1, int A_2);
+    public static extern std.basic_istream* SeekInStream(std.basic_istream* A_0, int A_1, int A_2);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    public static extern std.ek* TellInStream(std.db* A_0, std.ek* A_1);
+    public static extern std.fpos* TellInStream(std.basic_istream* A_0, std.fpos* A_1);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    public static extern std.dy* ConstructInFile(std.dy* A_0, int A_1);
+    public static extern std.basic_ifstream* ConstructInFile(std.basic_ifstream* A_0, int A_1);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern std.dy* ConstructInFile(std.dy* A_0, sbyte* A_1, int A_2, int A_3, int A_4);
+    public static extern std.basic_ifstream* ConstructInFile(std.basic_ifstream* A_0, sbyte* A_1, int A_2, int A_3, int A_4);
 
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern bool IsInFileOpen(std.dy* A_0);
+    public static extern bool IsInFileOpen(std.basic_ifstream* A_0);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void OpenInFile(std.dy* A_0, sbyte* A_1, int A_2, int A_3);
+    public static extern void OpenInFile(std.basic_ifstream* A_0, sbyte* A_1, int A_2, int A_3);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void CloseInFile(std.dy* A_0);
+    public static extern void CloseInFile(std.basic_ifstream* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern bool IsOutFileOpen(std.ea* A_0);
+    public static extern bool IsOutFileOpen(std.basic_ofstream* A_0);
 
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int PutStreamChar(std.df* A_0, sbyte A_1);
+    public static extern int PutStreamChar(std.basic_streambuf* A_0, sbyte A_1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    public static extern int PutStreamChars(std.df* A_0, sbyte* A_1, int A_2);
+    public static extern int PutStreamChars(std.basic_streambuf* A_0, sbyte* A_1, int A_2);
 
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void LockStreamBuffer(std.df* A_0);
+    public static extern void LockStreamBuffer(std.basic_streambuf* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    public static extern void UnlockStreamBuffer(std.df* A_0);
+    public static extern void UnlockStreamBuffer(std.basic_streambuf* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern std.ds* GetTiedStream(std.dq* A_0);
+    public static extern std.basic_ostream* GetTiedStream(std.basic_ios* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void FinishOutput(std.ds* A_0);
+    public static extern void FinishOutput(std.basic_ostream* A_0);
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern sbyte GetFillChar(std.dq* A_0);
+    public static extern sbyte GetFillChar(std.basic_ios* A_0);
 
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
@@ -3185,7 +3185,7 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    public static extern sbyte* GetStringData(std.cu* A_0);
+    public static extern sbyte* GetStringData(std.basic_string* A_0);
 
     [DllImport("win32", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -3430,13 +3430,13 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static void ThrowModuleLoadException(string text, Exception innerException)
     {
-        throw new g.ModuleLoadException(text, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(text, innerException);
     }
 
     [SuppressUnmanagedCodeSecurity]
     public static void ThrowModuleLoadException(string text)
     {
-        throw new g.ModuleLoadException(text, null);
+        throw new CrtImplementationDetails.ModuleLoadException(text, null);
     }
 
     [SuppressUnmanagedCodeSecurity]
@@ -3447,7 +3447,7 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static void ThrowNestedModuleLoadException(Exception hostException, Exception useException)
     {
-        throw new g.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to load.\n", hostException, useException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to load.\n", hostException, useException);
     }
 
     [SuppressUnmanagedCodeSecurity]

@@ -11,7 +11,7 @@ namespace System.Runtime.CompilerServices
     }
 }
 
-namespace g
+namespace CrtImplementationDetails
 {
     internal class ModuleLoadException : Exception
     {
@@ -68,7 +68,7 @@ internal unsafe partial class Module1
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void ModuleConstructor()
     {
-        g.LanguageSupport languageSupport;
+        CrtImplementationDetails.LanguageSupport languageSupport;
         CreateNativeHandle(&languageSupport);
         try
         {
@@ -96,7 +96,7 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static void bak(g.LanguageSupport* u)
+    internal static void bak(CrtImplementationDetails.LanguageSupport* u)
     {
         if (AppDomain.CurrentDomain.IsDefaultAppDomain())
         {

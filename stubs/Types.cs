@@ -252,7 +252,7 @@ namespace std
 {
     [StructLayout(LayoutKind.Sequential, Size = 28)]
     [NativeCppClass]
-    internal struct cu
+    internal struct basic_string
     {
     }
 
@@ -306,25 +306,25 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct dq
+    internal struct basic_ios
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct df
+    internal struct basic_streambuf
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct db
+    internal struct basic_istream
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ds
+    internal struct basic_ostream
     {
         [StructLayout(LayoutKind.Sequential, Size = 8)]
         [NativeCppClass]
@@ -335,19 +335,19 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct dy
+    internal struct basic_ifstream
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ea
+    internal struct basic_ofstream
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     [NativeCppClass]
-    internal struct ek
+    internal struct fpos
     {
     }
 }
@@ -358,7 +358,7 @@ internal struct ManagedHandle
 {
 }
 
-namespace g
+namespace CrtImplementationDetails
 {
     internal class Progress
     {

@@ -162,15 +162,15 @@ public unsafe class HostTests
     {
         byte* logger = stackalloc byte[28];
         Module1.ConstructLogger((CLogger*)logger, Ansi("Short"));
-        Assert.Equal("Short", Text(Module1.StringCStr((std.cu*)logger)));
+        Assert.Equal("Short", Text(Module1.StringCStr((std.basic_string*)logger)));
         Module1.DestroyLogger((CLogger*)logger);
         Module1.ConstructLogger((CLogger*)logger, Ansi("CSetupServer::OnUpgradeRequest"));
-        Assert.Equal("CSetupServer::OnUpgradeRequest", Text(Module1.StringCStr((std.cu*)logger)));
+        Assert.Equal("CSetupServer::OnUpgradeRequest", Text(Module1.StringCStr((std.basic_string*)logger)));
         Module1.DestroyLogger((CLogger*)logger);
         byte* error = stackalloc byte[40];
-        Module1.StringConstruct((std.cu*)(error + 12), Ansi("a logic error that is longer"));
+        Module1.StringConstruct((std.basic_string*)(error + 12), Ansi("a logic error that is longer"));
         Assert.Equal("a logic error that is longer", Text(Module1.LogicErrorWhat((std.logic_error*)error)));
         Assert.Equal("a logic error that is longer", Text(Module1.RuntimeErrorWhat((std.runtime_error*)error)));
-        Module1.StringDestroy((std.cu*)(error + 12));
+        Module1.StringDestroy((std.basic_string*)(error + 12));
     }
 }

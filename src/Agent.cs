@@ -5,11 +5,11 @@ using System.Security;
 
 internal unsafe partial class Module1
 {
-    internal static CVNAgent* us;
+    internal static CVNAgent* agentInstance;
 
-    internal static CLogFile* ys;
+    internal static CLogFile* logFileInstance;
 
-    internal static CNTService* aaw;
+    internal static CNTService* runningService;
 
     internal static LPSERVICE_MAIN_FUNCTIONA serviceMain = RunService;
 
@@ -20,7 +20,7 @@ internal unsafe partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern SERVICE_STATUS_HANDLE__* RegisterServiceCtrlHandlerA(sbyte* arg0, void* arg1);
 
-    internal static CVNAgent* aqf(CVNAgent* b)
+    internal static CVNAgent* ConstructAgent(CVNAgent* b)
     {
         for (int i = 0; i < 600; i += 4)
         {
@@ -38,13 +38,13 @@ internal unsafe partial class Module1
         return b;
     }
 
-    internal static void aqh(CVNAgent* b)
+    internal static void DestroyAgent(CVNAgent* b)
     {
         delete((void*)*(int*)&((byte*)b)[32]);
         *(int*)&((byte*)b)[32] = 0;
     }
 
-    internal static CLogFile* asm(CLogFile* b)
+    internal static CLogFile* ConstructLogFile(CLogFile* b)
     {
         for (int i = 0; i < 140; i += 4)
         {
@@ -53,12 +53,12 @@ internal unsafe partial class Module1
         return b;
     }
 
-    internal static uint auh(CSetupServer* b)
+    internal static uint GetSetupClientVersion(CSetupServer* b)
     {
         return PackVersion((CVersion*)&((byte*)b)[620]);
     }
 
-    internal static uint aum(byte* b)
+    internal static uint ReadSetupDword(byte* b)
     {
         return (uint)*(int*)b;
     }
@@ -70,7 +70,7 @@ internal unsafe partial class Module1
         SetServiceStatus((SERVICE_STATUS_HANDLE__*)*(int*)&((byte*)b)[60], (_SERVICE_STATUS*)&((byte*)b)[32]);
     }
 
-    internal static void asz(CNTService* b, uint argc, sbyte** argv)
+    internal static void NTServiceMain(CNTService* b, uint argc, sbyte** argv)
     {
         *(int*)&((byte*)b)[64] = (int)CreateEventA(null, 1, 0, null);
         *(int*)&((byte*)b)[60] = (int)RegisterServiceCtrlHandlerA(StringCStr((std.basic_string*)b), Marshal.GetFunctionPointerForDelegate(serviceHandler).ToPointer());
@@ -84,7 +84,7 @@ internal unsafe partial class Module1
         CloseHandle((void*)*(int*)&((byte*)b)[64]);
     }
 
-    internal static void atb(CNTService* b, uint dwCtrlCode)
+    internal static void NTServiceHandler(CNTService* b, uint dwCtrlCode)
     {
         switch (dwCtrlCode)
         {
@@ -118,7 +118,7 @@ internal unsafe partial class Module1
             name[i] = (byte)nameof(CVNAgent)[i];
         }
         StringConstruct((std.basic_string*)service, (sbyte*)name);
-        aaw = service;
+        runningService = service;
         AttachService(agent, service);
         _SERVICE_TABLE_ENTRYA* table = stackalloc _SERVICE_TABLE_ENTRYA[2];
         table[0].lpServiceName = StringCStr((std.basic_string*)service);
@@ -127,10 +127,10 @@ internal unsafe partial class Module1
         table[1].lpServiceProc = null;
         int result = StartServiceCtrlDispatcherA(table) != 0 ? 0 : (int)GetLastError();
         DeleteAgent(agent, 1u);
-        us = null;
+        agentInstance = null;
         DestroyService(service);
         delete(service);
-        aaw = null;
+        runningService = null;
         return result;
     }
 }

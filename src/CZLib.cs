@@ -202,12 +202,12 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void axl(CZLibArchive* b)
+    internal static void CompressArchive(CZLibArchive* b)
     {
         RunArchive(b, false);
     }
 
-    internal static void axn(CZLibArchive* b)
+    internal static void ExtractArchive(CZLibArchive* b)
     {
         RunArchive(b, true);
     }

@@ -596,7 +596,7 @@ internal unsafe partial class Module1
 
     internal static CVNAgent* GetVNAgentInstance()
     {
-        if (us == null)
+        if (agentInstance == null)
         {
             CVNAgent* ptr = (CVNAgent*)@new(600u);
             bool constructed = false;
@@ -605,7 +605,7 @@ internal unsafe partial class Module1
             {
                 if (ptr != null)
                 {
-                    result = aqf(ptr);
+                    result = ConstructAgent(ptr);
                 }
                 else
                 {
@@ -620,9 +620,9 @@ internal unsafe partial class Module1
                     delete(ptr);
                 }
             }
-            us = result;
+            agentInstance = result;
         }
-        return us;
+        return agentInstance;
     }
 
     internal static void AttachService(CVNAgent* b, CNTService* pService)
@@ -737,7 +737,7 @@ internal unsafe partial class Module1
 
     internal static CLogFile* GetLogFileInstance()
     {
-        if (ys == null)
+        if (logFileInstance == null)
         {
             CLogFile* ptr = (CLogFile*)@new(140u);
             bool constructed = false;
@@ -746,7 +746,7 @@ internal unsafe partial class Module1
             {
                 if (ptr != null)
                 {
-                    result = asm(ptr);
+                    result = ConstructLogFile(ptr);
                 }
                 else
                 {
@@ -761,9 +761,9 @@ internal unsafe partial class Module1
                     delete(ptr);
                 }
             }
-            ys = result;
+            logFileInstance = result;
         }
-        return ys;
+        return logFileInstance;
     }
 
     internal static int GetStreamOffset(std.fpos* b)
@@ -783,7 +783,7 @@ internal unsafe partial class Module1
 
     internal static void* DeleteAgent(CVNAgent* b, uint c)
     {
-        aqh(b);
+        DestroyAgent(b);
         if ((c & 1) != 0)
         {
             delete(b);
@@ -803,12 +803,12 @@ internal unsafe partial class Module1
 
     internal static void RunService(uint argc, sbyte** argv)
     {
-        asz(aaw, argc, argv);
+        NTServiceMain(runningService, argc, argv);
     }
 
     internal static void HandleServiceControl(uint dwCtrlCode)
     {
-        atb(aaw, dwCtrlCode);
+        NTServiceHandler(runningService, dwCtrlCode);
     }
 
     internal static IFUCUInstState GetInstState(CVNAgent* b)
@@ -826,27 +826,27 @@ internal unsafe partial class Module1
 
     internal static uint GetSetupDwordA(CSetupServer* b)
     {
-        return aum(&((byte*)b)[272]);
+        return ReadSetupDword(&((byte*)b)[272]);
     }
 
     internal static uint GetSetupDwordB(CSetupServer* b)
     {
-        return aum(&((byte*)b)[288]);
+        return ReadSetupDword(&((byte*)b)[288]);
     }
 
     internal static uint GetSetupDwordC(CSetupServer* b)
     {
-        return aum(&((byte*)b)[304]);
+        return ReadSetupDword(&((byte*)b)[304]);
     }
 
     internal static uint GetSetupDwordD(CSetupServer* b)
     {
-        return aum(&((byte*)b)[588]);
+        return ReadSetupDword(&((byte*)b)[588]);
     }
 
     internal static uint GetSetupDwordE(CSetupServer* b)
     {
-        return aum(&((byte*)b)[604]);
+        return ReadSetupDword(&((byte*)b)[604]);
     }
 
     internal static sbyte* GetSetupName(CSetupServer* b)
@@ -883,7 +883,7 @@ internal unsafe partial class Module1
             case 1u:
             case 3001u:
             {
-                result = auh(b);
+                result = GetSetupClientVersion(b);
                 break;
             }
             default:
@@ -897,7 +897,7 @@ internal unsafe partial class Module1
 
     internal static uint GetClientVersion(CSetupServer* b)
     {
-        return auh(b);
+        return GetSetupClientVersion(b);
     }
 
     internal static uint GetAgentAppVersion(CSetupServer* b)
@@ -1267,7 +1267,7 @@ internal unsafe partial class Module1
     {
         if (pZLib != null)
         {
-            axl((CZLibArchive*)pZLib);
+            CompressArchive((CZLibArchive*)pZLib);
         }
         _endthread();
     }
@@ -1276,7 +1276,7 @@ internal unsafe partial class Module1
     {
         if (pZLib != null)
         {
-            axn((CZLibArchive*)pZLib);
+            ExtractArchive((CZLibArchive*)pZLib);
         }
         _endthread();
     }
@@ -1365,7 +1365,7 @@ internal unsafe partial class Module1
                 *(int*)&((byte*)strm)[48] = 1;
                 *(int*)&((byte*)ptr2)[28] = 0;
                 _tr_init(ptr2);
-                ayh(ptr2);
+                lm_init(ptr2);
                 return 0;
             }
         }
@@ -2351,7 +2351,7 @@ internal unsafe partial class Module1
                 delete(ptr);
             }
         }
-        lasterrorU = azf(result, z, len, flags);
+        lasterrorU = TUnzipOpen(result, z, len, flags);
         if (lasterrorU != 0)
         {
             delete(result);
@@ -2378,7 +2378,7 @@ internal unsafe partial class Module1
         }
         else
         {
-            lasterrorU = azg((TUnzip*)*(int*)&((byte*)hz)[4], index, ze);
+            lasterrorU = TUnzipGet((TUnzip*)*(int*)&((byte*)hz)[4], index, ze);
             result = lasterrorU;
         }
         return result;
@@ -2399,7 +2399,7 @@ internal unsafe partial class Module1
         }
         else
         {
-            lasterrorU = azh((TUnzip*)*(int*)&((byte*)hz)[4], name, ic, index, ze);
+            lasterrorU = TUnzipFind((TUnzip*)*(int*)&((byte*)hz)[4], name, ic, index, ze);
             result = lasterrorU;
         }
         return result;
@@ -2420,7 +2420,7 @@ internal unsafe partial class Module1
         }
         else
         {
-            lasterrorU = azi((TUnzip*)*(int*)&((byte*)hz)[4], index, dst, len, flags);
+            lasterrorU = TUnzipUnzip((TUnzip*)*(int*)&((byte*)hz)[4], index, dst, len, flags);
             result = lasterrorU;
         }
         return result;
@@ -2507,13 +2507,13 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsStartupActive()
     {
-        return (azs() && !aoh) || (azt() && !aoj && (int)__native_startup_state == 0);
+        return (HasPerProcess() && !initializedPerProcess) || (HasNative() && !initializedNative && (int)__native_startup_state == 0);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsInitComplete()
     {
-        return aoi;
+        return initialized;
     }
 
     internal static void ResetExitCount()
@@ -2554,7 +2554,7 @@ internal unsafe partial class Module1
     internal static void ReportDefaultDomainFailure(CrtImplementationDetails.LanguageSupport* u)
     {
         SetHandleTarget((ManagedHandle*)u, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        azw();
+        InitializeDefaultDomain();
     }
 
     [DebuggerStepThrough]
@@ -2572,14 +2572,14 @@ internal unsafe partial class Module1
     internal static int ExitCallbackHandler(void* cookie)
     {
         _exit_callback();
-        aoh = false;
-        if (aos)
+        initializedPerProcess = false;
+        if (initializedNativeFromModuleConstructor)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            aos = false;
+            initializedNativeFromModuleConstructor = false;
         }
-        aoj = false;
+        initializedNative = false;
         return 0;
     }
 
@@ -2589,11 +2589,11 @@ internal unsafe partial class Module1
     {
         if (exitCallbackEnabled != 0 && Interlocked.Exchange(ref appExitGate, 1) == 0)
         {
-            bool flag = Interlocked.Decrement(ref aok) == 0;
+            bool flag = Interlocked.Decrement(ref initializedDomainCount) == 0;
             _app_exit_callback();
             if (flag)
             {
-                ban();
+                UninitializeDefaultDomain();
             }
         }
     }
@@ -2604,11 +2604,11 @@ internal unsafe partial class Module1
     {
         try
         {
-            bool flag = Interlocked.Decrement(ref aok) == 0;
+            bool flag = Interlocked.Decrement(ref initializedDomainCount) == 0;
             NotifyAppExit();
             if (flag)
             {
-                ban();
+                UninitializeDefaultDomain();
             }
         }
         catch (Exception ex)
@@ -2636,10 +2636,10 @@ internal unsafe partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref aok);
+                Interlocked.Increment(ref initializedDomainCount);
                 flag = true;
             }
-            bak(u);
+            InitializeModule(u);
         }
         catch (Exception ex)
         {
@@ -2671,33 +2671,33 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static ManagedHandle* AllocHandle(ManagedHandle* pua)
+    internal static ManagedHandle* AllocHandle(ManagedHandle* pHandle)
     {
         IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-        *(int*)pua = (int)intPtr.ToPointer();
-        return pua;
+        *(int*)pHandle = (int)intPtr.ToPointer();
+        return pHandle;
     }
 
     [DebuggerStepThrough]
-    internal static void FreeHandle(ManagedHandle* pua)
+    internal static void FreeHandle(ManagedHandle* pHandle)
     {
-        IntPtr value = new IntPtr(*(int*)pua);
+        IntPtr value = new IntPtr(*(int*)pHandle);
         ((GCHandle)value).Free();
-        *(int*)pua = 0;
+        *(int*)pHandle = 0;
     }
 
     [DebuggerStepThrough]
-    internal static ManagedHandle* SetHandleTarget(ManagedHandle* pua, string t)
+    internal static ManagedHandle* SetHandleTarget(ManagedHandle* pHandle, string t)
     {
-        IntPtr value = new IntPtr(*(int*)pua);
+        IntPtr value = new IntPtr(*(int*)pHandle);
         GCHandle handle = (GCHandle)value;
         handle.Target = t;
-        return pua;
+        return pHandle;
     }
 
-    internal static string GetHandleTarget(ManagedHandle* pua)
+    internal static string GetHandleTarget(ManagedHandle* pHandle)
     {
-        IntPtr value = new IntPtr(*(int*)pua);
+        IntPtr value = new IntPtr(*(int*)pHandle);
         return (string)((GCHandle)value).Target;
     }
 
@@ -2732,10 +2732,10 @@ internal unsafe partial class Module1
                 EnterLockit(num);
                 flag = true;
             }
-            while (aox != null)
+            while (facetListHead != null)
             {
-                std._Fac_node* ptr = aox;
-                aox = (std._Fac_node*)*(int*)aox;
+                std._Fac_node* ptr = facetListHead;
+                facetListHead = (std._Fac_node*)*(int*)facetListHead;
                 DeleteFacNode(ptr, 1u);
             }
         }
@@ -2750,7 +2750,7 @@ internal unsafe partial class Module1
 
     internal static void* DeleteFacNode(std._Fac_node* pthis, uint A_0)
     {
-        baz(pthis);
+        DestroyFacNode(pthis);
         if ((A_0 & 1) != 0)
         {
             delete(pthis);
@@ -2760,7 +2760,7 @@ internal unsafe partial class Module1
 
     internal static void RegisterFacet(std.locale.facet* pfac)
     {
-        if (aox == null)
+        if (facetListHead == null)
         {
             _AtModuleExit_m(&_Fac_tidy_m);
         }
@@ -2771,7 +2771,7 @@ internal unsafe partial class Module1
         {
             if (ptr != null)
             {
-                *(int*)ptr = (int)aox;
+                *(int*)ptr = (int)facetListHead;
                 *(int*)&((byte*)ptr)[4] = (int)pfac;
                 result = ptr;
             }
@@ -2788,7 +2788,7 @@ internal unsafe partial class Module1
                 delete(ptr);
             }
         }
-        aox = result;
+        facetListHead = result;
     }
 
     [DebuggerStepThrough]
@@ -2806,14 +2806,14 @@ internal unsafe partial class Module1
     internal static void SetManagedValue(object value)
     {
         managedHandle = null;
-        bbf(value);
+        SetLockObject(value);
     }
 
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasManagedValue()
     {
-        return bbg() != null;
+        return GetLockObject() != null;
     }
 
     [DebuggerStepThrough]
@@ -2823,7 +2823,7 @@ internal unsafe partial class Module1
         {
             object value = new object();
             managedHandle = null;
-            bbf(value);
+            SetLockObject(value);
             lockDepth = 0;
         }
         lockDepth = lockDepth + 1;
@@ -2835,20 +2835,20 @@ internal unsafe partial class Module1
         lockDepth = lockDepth - 1;
         if (lockDepth == 0)
         {
-            bbh();
+            FreeLockObject();
         }
     }
 
     [DebuggerStepThrough]
     internal static void EnterLock()
     {
-        Monitor.Enter(bbg());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(bbg());
+        Monitor.Exit(GetLockObject());
     }
 
     [DebuggerStepThrough]
@@ -2858,7 +2858,7 @@ internal unsafe partial class Module1
         bool result = false;
         if (HasManagedValue())
         {
-            Monitor.Enter(bbg());
+            Monitor.Enter(GetLockObject());
             result = true;
         }
         return result;
@@ -2871,7 +2871,7 @@ internal unsafe partial class Module1
         bool result = false;
         if (HasManagedValue())
         {
-            Monitor.Exit(bbg());
+            Monitor.Exit(GetLockObject());
             result = true;
         }
         return result;
@@ -2891,7 +2891,7 @@ internal unsafe partial class Module1
         lockDepth = lockDepth - 1;
         if (lockDepth == 0)
         {
-            bbh();
+            FreeLockObject();
         }
     }
 
@@ -2902,9 +2902,9 @@ internal unsafe partial class Module1
         if (PrepareManagedValue())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            aoz = (void**)_encode_pointer(block.ToPointer());
-            apa = aoz;
-            aoy = 32u;
+            __onexitbegin_m = (void**)_encode_pointer(block.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
         return result;

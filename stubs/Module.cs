@@ -47,23 +47,23 @@ internal unsafe partial class Module1
 
     internal static __enative_startup_state __native_startup_state;
 
-    internal static bool aoh;
+    internal static bool initializedPerProcess;
 
-    internal static bool aoi;
+    internal static bool initialized;
 
-    internal static bool aoj;
+    internal static bool initializedNative;
 
-    internal static int aok;
+    internal static int initializedDomainCount;
 
-    internal static bool aos;
+    internal static bool initializedNativeFromModuleConstructor;
 
-    internal static std._Fac_node* aox;
+    internal static std._Fac_node* facetListHead;
 
-    internal static uint aoy;
+    internal static uint __exit_list_size;
 
-    internal static void** aoz;
+    internal static void** __onexitbegin_m;
 
-    internal static void** apa;
+    internal static void** __onexitend_m;
 
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void ModuleConstructor()
@@ -80,23 +80,23 @@ internal unsafe partial class Module1
         }
     }
 
-    // This module has a per-process part (its atexit list aoz..apa) and a native part (the host library).
-    internal static bool azs()
+    // This module has a per-process part (its atexit list) and a native part (the host library).
+    internal static bool HasPerProcess()
     {
         return true;
     }
 
-    internal static bool azt()
+    internal static bool HasNative()
     {
         return true;
     }
 
     // The default domain's initializers: this module has none.
-    internal static void azw()
+    internal static void InitializeDefaultDomain()
     {
     }
 
-    internal static void bak(CrtImplementationDetails.LanguageSupport* u)
+    internal static void InitializeModule(CrtImplementationDetails.LanguageSupport* u)
     {
         if (AppDomain.CurrentDomain.IsDefaultAppDomain())
         {
@@ -109,17 +109,17 @@ internal unsafe partial class Module1
         if (__native_startup_state == __enative_startup_state.__uninitialized)
         {
             __native_startup_state = __enative_startup_state.__initialized;
-            aos = true;
+            initializedNativeFromModuleConstructor = true;
         }
-        aoj = true;
-        aoh = _initatexit_m() != 0;
+        initializedNative = true;
+        initializedPerProcess = _initatexit_m() != 0;
         _initatexit_app_domain();
-        aoi = true;
+        initialized = true;
         exitCallbackEnabled = 1;
         RegisterUnloadHandler(u);
     }
 
-    internal static void ban()
+    internal static void UninitializeDefaultDomain()
     {
         ExitCallbackHandler(null);
     }
@@ -148,7 +148,7 @@ internal unsafe partial class Module1
 
     internal static void _exit_callback()
     {
-        RunAtExitList(ref aoz, ref apa);
+        RunAtExitList(ref __onexitbegin_m, ref __onexitend_m);
     }
 
     internal static int _atexit_m_appdomain(delegate*<void> pf)
@@ -167,17 +167,17 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static void baz(std._Fac_node* b)
+    internal static void DestroyFacNode(std._Fac_node* b)
     {
         delete(ReleaseFacet((std.locale.facet*)*(int*)&((byte*)b)[4]));
     }
 
-    internal static void bbf(object value)
+    internal static void SetLockObject(object value)
     {
         managedHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
-    internal static object bbg()
+    internal static object GetLockObject()
     {
         if (managedHandle == null)
         {
@@ -186,7 +186,7 @@ internal unsafe partial class Module1
         return GCHandle.FromIntPtr(new IntPtr(managedHandle)).Target;
     }
 
-    internal static void bbh()
+    internal static void FreeLockObject()
     {
         if (managedHandle != null)
         {

@@ -402,8 +402,7 @@ internal unsafe partial class Module1
         CreateDirectoryA(path, null);
     }
 
-    // open
-    internal static uint azf(TUnzip* b, void* z, uint len, uint flags)
+    internal static uint TUnzipOpen(TUnzip* b, void* z, uint len, uint flags)
     {
         byte* t = (byte*)b;
         if (flags < 1 || flags > 3)
@@ -423,8 +422,8 @@ internal unsafe partial class Module1
         return *(int*)t == 0 ? 0x700u : 0u;
     }
 
-    // get: index -1 gives the number of items
-    internal static uint azg(TUnzip* b, int index, ZIPENTRY* ze)
+    // index -1 gives the number of items
+    internal static uint TUnzipGet(TUnzip* b, int index, ZIPENTRY* ze)
     {
         byte* t = (byte*)b;
         byte* uf = (byte*)*(int*)t;
@@ -485,8 +484,8 @@ internal unsafe partial class Module1
         return 0u;
     }
 
-    // find, by name; ic: ignoring case
-    internal static uint azh(TUnzip* b, sbyte* name, bool ic, int* index, ZIPENTRY* ze)
+    // by name; ic: ignoring case
+    internal static uint TUnzipFind(TUnzip* b, sbyte* name, bool ic, int* index, ZIPENTRY* ze)
     {
         byte* t = (byte*)b;
         if (unzLocateFile((unz_s*)*(int*)t, name, ic ? 2 : 1) != 0)
@@ -515,11 +514,11 @@ internal unsafe partial class Module1
         {
             *index = i2;
         }
-        return ze != null ? azg(b, i2, ze) : 0u;
+        return ze != null ? TUnzipGet(b, i2, ze) : 0u;
     }
 
-    // unzip: to a block of memory of len bytes (3), to a file name under the root folder (2), to a handle (1)
-    internal static uint azi(TUnzip* b, int index, void* dst, uint len, uint flags)
+    // to a block of memory of len bytes (3), to a file name under the root folder (2), to a handle (1)
+    internal static uint TUnzipUnzip(TUnzip* b, int index, void* dst, uint len, uint flags)
     {
         byte* t = (byte*)b;
         unz_s* uf = (unz_s*)*(int*)t;
@@ -552,7 +551,7 @@ internal unsafe partial class Module1
             return reached_eof || res == 0 ? 0u : 0x600u;
         }
         byte* ze = stackalloc byte[300];
-        uint err = azg(b, index, (ZIPENTRY*)ze);
+        uint err = TUnzipGet(b, index, (ZIPENTRY*)ze);
         if (err != 0)
         {
             return err;

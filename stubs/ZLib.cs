@@ -470,8 +470,7 @@ internal unsafe partial class Module1
         InitBlockTrees(s);
     }
 
-    // lm_init
-    internal static void ayh(old_internal_state* s)
+    internal static void lm_init(old_internal_state* s)
     {
         byte* st = (byte*)s;
         *(int*)&st[48] = 2 * *(int*)&st[32];

@@ -34,7 +34,7 @@ public unsafe class ModuleTests
         Module1._app_exit_callback();
         Assert.Equal(new[] { "second", "first" }, ran);
         Assert.Equal(1, *(int*)&kept[4]);
-        Assert.True(Module1.aox == null);
+        Assert.True(Module1.facetListHead == null);
         Module1._initatexit_app_domain();
     }
 
@@ -43,12 +43,12 @@ public unsafe class ModuleTests
     {
         var u = (CrtImplementationDetails.LanguageSupport*)Module1.@new(4u);
         Module1.CreateNativeHandle(u);
-        int domains = Module1.aok;
+        int domains = Module1.initializedDomainCount;
         Module1.__native_startup_state = __enative_startup_state.__initializing;
         var e = Assert.Throws<CrtImplementationDetails.ModuleLoadException>(() => Module1.ReportModuleLoadFailure(u));
         Assert.Equal(Module1.GetHandleTarget((ManagedHandle*)u), e.Message);
         Assert.IsType<InvalidOperationException>(e.InnerException);
-        Assert.Equal(domains, Module1.aok);
+        Assert.Equal(domains, Module1.initializedDomainCount);
         Module1._initatexit_app_domain();
         Module1._AtModuleExit_m(&Failing);
         var nested = Assert.Throws<CrtImplementationDetails.ModuleLoadExceptionHandlerException>(() => Module1.ReportModuleLoadFailure(u));

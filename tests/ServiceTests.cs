@@ -10,7 +10,7 @@ public unsafe class ServiceTests
     {
         var service = (CNTService*)Module1.@new(68u);
         Module1.StringConstruct((std.basic_string*)service, HostTests.Ansi("CVNAgent"));
-        Module1.aaw = service;
+        Module1.runningService = service;
         Module1.AttachService(Module1.GetVNAgentInstance(), service);
         var thread = new Thread(() => Module1.RunService(0u, null));
         thread.Start();

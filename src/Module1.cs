@@ -2551,10 +2551,10 @@ internal unsafe partial class Module1
         startupProgress = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
-    internal static void ReportDefaultDomainFailure(CrtImplementationDetails.LanguageSupport* u)
+    internal static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* u)
     {
         SetHandleTarget((ManagedHandle*)u, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        InitializeDefaultDomain();
+        RunDefaultDomainInitializers();
     }
 
     [DebuggerStepThrough]
@@ -2623,7 +2623,7 @@ internal unsafe partial class Module1
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal static void ReportModuleLoadFailure(CrtImplementationDetails.LanguageSupport* u)
+    internal static void LoadModule(CrtImplementationDetails.LanguageSupport* u)
     {
         bool flag = false;
         RuntimeHelpers.PrepareConstrainedRegions();

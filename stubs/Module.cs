@@ -72,7 +72,7 @@ internal unsafe partial class Module1
         CreateNativeHandle(&languageSupport);
         try
         {
-            ReportModuleLoadFailure(&languageSupport);
+            LoadModule(&languageSupport);
         }
         finally
         {
@@ -92,7 +92,7 @@ internal unsafe partial class Module1
     }
 
     // The default domain's initializers: this module has none.
-    internal static void InitializeDefaultDomain()
+    internal static void RunDefaultDomainInitializers()
     {
     }
 
@@ -100,7 +100,7 @@ internal unsafe partial class Module1
     {
         if (AppDomain.CurrentDomain.IsDefaultAppDomain())
         {
-            ReportDefaultDomainFailure(u);
+            InitializeDefaultDomain(u);
         }
         if (__native_startup_state == __enative_startup_state.__initializing)
         {

@@ -45,13 +45,13 @@ public unsafe class ModuleTests
         Module1.CreateNativeHandle(u);
         int domains = Module1.initializedDomainCount;
         Module1.__native_startup_state = __enative_startup_state.__initializing;
-        var e = Assert.Throws<CrtImplementationDetails.ModuleLoadException>(() => Module1.ReportModuleLoadFailure(u));
+        var e = Assert.Throws<CrtImplementationDetails.ModuleLoadException>(() => Module1.LoadModule(u));
         Assert.Equal(Module1.GetHandleTarget((ManagedHandle*)u), e.Message);
         Assert.IsType<InvalidOperationException>(e.InnerException);
         Assert.Equal(domains, Module1.initializedDomainCount);
         Module1._initatexit_app_domain();
         Module1._AtModuleExit_m(&Failing);
-        var nested = Assert.Throws<CrtImplementationDetails.ModuleLoadExceptionHandlerException>(() => Module1.ReportModuleLoadFailure(u));
+        var nested = Assert.Throws<CrtImplementationDetails.ModuleLoadExceptionHandlerException>(() => Module1.LoadModule(u));
         Assert.IsType<InvalidOperationException>(nested.InnerException);
         Assert.IsType<ArgumentException>(nested.NestedException);
         Module1.FreeNativeHandle(u);
